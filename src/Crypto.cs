@@ -1,0 +1,117 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace SolraBex.Startup
+{
+	/// <summary>
+	/// Defines a utility class used to encrypt and decrypt strings.
+	/// </summary>
+	public sealed class Crypto
+	{
+		#region Constructor
+		private Crypto() { }
+		#endregion
+
+        #region Constants
+        private const string keyXml = "" +
+            "<RSAKeyValue>" +
+            "<Modulus>MODULUS_PLACEHOLDER</Modulus>" +
+            "<Exponent>EXPONENT_PLACEHOLDER</Exponent>" +
+            "<P>P_PLACEHOLDER</P>" +
+            "<Q>Q_PLACEHOLDER</Q>" +
+            "<DP>DP_PLACEHOLDER</DP>" +
+            "<DQ>DQ_PLACEHOLDER</DQ>" +
+            "<InverseQ>INVERSEQ_PLACEHOLDER</InverseQ>" +
+            "<D>D_PLACEHOLDER</D>" +
+            "</RSAKeyValue>";
+        private const int keySize = 1024;
+        private const int nonOAEPMaxLength = 16;
+        private static readonly bool supportsOAEP = (Environment.OSVersion.Platform == PlatformID.Win32NT) &&
+            (((Environment.OSVersion.Version.Major >= 5) && (Environment.OSVersion.Version.Minor >= 1)) ||
+            (Environment.OSVersion.Version.Major >= 6));
+        #endregion
+
+        #region Methods
+        public static string EncryptString(string input, ref bool useOAEP) {
+            if (!supportsOAEP && (input.Length > nonOAEPMaxLength)) {
+                throw new ApplicationException(String.Format(
+                    "Your version of Windows cannot encrypt strings of length greater than {0}.", nonOAEPMaxLength));
+            }
+
+            if (useOAEP && !supportsOAEP) {
+                useOAEP = false;
+            }
+
+            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(keySize);
+            rsa.FromXmlString(keyXml);
+            char[] inputChars = input.ToCharArray();
+            byte[] inputBytes = new byte[inputChars.Length];
+            for (int i = 0, n = inputChars.Length; i < n; ++i) {
+                inputBytes[i] = System.Convert.ToByte(inputChars[i]);
+            }
+
+            return convertByteArrayToHexString(rsa.Encrypt(inputBytes, useOAEP));
+        }
+
+        public static string DecryptString(string input, ref bool useOAEP) {
+            if (useOAEP && !supportsOAEP) {
+                useOAEP = false;
+            }
+
+            if ((input != null) && (input.Length > 0)) {
+                RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(keySize);
+                rsa.FromXmlString(keyXml);
+                byte[] inputBytes = convertHexStringToByteArray(input);
+                byte[] outputBytes = null;
+                try {
+                    outputBytes = rsa.Decrypt(inputBytes, useOAEP);
+                }
+                catch (CryptographicException) {
+                    return String.Empty;
+                }
+
+                char[] outputChars = new char[outputBytes.Length];
+                for (int i = 0, n = outputBytes.Length; i < n; ++i) {
+                    outputChars[i] = System.Convert.ToChar(outputBytes[i]);
+                }
+
+                return new string(outputChars);
+            }
+            return String.Empty;
+        }
+
+        private static String convertByteArrayToHexString(byte[] inputArray) {
+            StringBuilder builder = new StringBuilder();
+            String hexString;
+            for (int i = 0; i < inputArray.Length; ++i) {
+                hexString = inputArray[i].ToString("x");
+                if (hexString.Length < 2) {
+                    hexString = "0" + hexString;
+                }
+
+                builder.Append(hexString.ToUpper());
+            }
+
+            return builder.ToString();
+        }
+
+        private static byte[] convertHexStringToByteArray(String input) {
+            if ((input.Length % 2) != 0) {
+                return null;
+            }
+
+            char[] inputChars = input.ToCharArray();
+            byte[] outputArray = new byte[inputChars.Length / 2];
+            char[] abcdef = {'0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C',
+                'D', 'E', 'F'};
+            for (int i = 0; i < inputChars.Length; i += 2) {
+                outputArray[i / 2] = (byte) ((Array.IndexOf(abcdef, inputChars[i]) << 4)
+                    + Array.IndexOf(abcdef, inputChars[i + 1]));
+            }
+
+            return outputArray;
+        }
+        #endregion
+    }
+}
