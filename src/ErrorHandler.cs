@@ -159,20 +159,9 @@ namespace SolraBex.Startup
                 try
                 {
                     // Assembly in which this code is executing (this may not be the same as the 
-                    // assembly for the executable file itself).  Path may be in "file:\" format.
-                    String currAssemblyPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase);
-                    // CodeBase is a URI, so GetDirectoryName returns text like "file:\C:\dir";
-                    // this strips the six-character "file:\" prefix.
-                    if (currAssemblyPath.StartsWith("file:\\"))
-                    {
-                        currAssemblyPath = currAssemblyPath.Remove(0, 6);
-                    }
-                    // With no drive colon left, the path came from a UNC share whose leading
-                    // slashes were lost, so "\\" is added back.
-                    if (currAssemblyPath.IndexOf(":") < 0)
-                    {
-                        currAssemblyPath = String.Format(@"\\{0}", currAssemblyPath);
-                    }
+                    // assembly for the executable file itself).  CodeBase is a URI; its local path is
+                    // "C:\dir\x.exe", "\\server\share\x.exe" for a UNC share, or "/dir/x.exe" under Mono.
+                    String currAssemblyPath = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
                     FileInfo fInfo = new FileInfo(Path.Combine(currAssemblyPath, "ErrorLog.txt"));
                     // AppendText creates the file if it is missing and always appends to the end.
                     StreamWriter sw = fInfo.AppendText();
