@@ -16,14 +16,14 @@ namespace SolraBex.Startup
         #region Constants
         private const string keyXml = "" +
             "<RSAKeyValue>" +
-            "<Modulus>MODULUS_PLACEHOLDER</Modulus>" +
-            "<Exponent>EXPONENT_PLACEHOLDER</Exponent>" +
-            "<P>P_PLACEHOLDER</P>" +
-            "<Q>Q_PLACEHOLDER</Q>" +
-            "<DP>DP_PLACEHOLDER</DP>" +
-            "<DQ>DQ_PLACEHOLDER</DQ>" +
-            "<InverseQ>INVERSEQ_PLACEHOLDER</InverseQ>" +
-            "<D>D_PLACEHOLDER</D>" +
+            "<Modulus>x5PCkGyXKkrCEz6cnqoDLeS0d+oI9h3Keza9nE7J9LtReJQH57jFydaiaA/6uUms8D07HqzUO/85gZLQtP3XsoetRZ174vHKK16iKpk/4BsQAkn/4cyRpPFOsdoQwZyBMm8ybac3hJJj2SNkraoEkNm5/9o07h00S2+1ey/DnbM=</Modulus>" +
+            "<Exponent>AQAB</Exponent>" +
+            "<P>8QCEA2LbDrqwbixVrB7gxeTLpSp2FUCkLGtYq7kUYqp9PgtjHP6OlfyaQPKRKT28bZAQ4YIYGDO+Wsv73D6zLQ==</P>" +
+            "<Q>0/9KnTI0KMyzlYFJKYFVhcd+WvWzLSt/77ET/Jvuyd4ZTK4K7GA2oq56b4NEXvlAPpxAH6ATtUjyF2rwZG+gXw==</Q>" +
+            "<DP>mRhaxEvoHFM8AMDpK43x+8R8GU//80A9CnqmuW+5I3RqWx+gtqp+qYjt9JQi4q/1IySBlL+vzrAQHF24gRDTgQ==</DP>" +
+            "<DQ>M4eoYVFksE4hkMOePwJ7AUuegQmcBey+6kpGq25TuqnLyIG9kftJDH4QsK5dniBD53QfehB0+enDPsH1sNQZTQ==</DQ>" +
+            "<InverseQ>BuuMdEXe1FTYQrj1xXVwrW5fpobaDfHIa3LGhqd7RyDV1f25F6dFURHpAVZoO2CPYppjC79L7S9hbFPvWiAoaQ==</InverseQ>" +
+            "<D>b7M7iim80WbWCH9amVL+RIlkmFjceyNhWGTi6sEON3M/vgTcB81apgUDEMsgwOODb1JV7G0+u/W08diCB0qrlbrf62DQsF/nUDyP8kmi6x+v6E0wcdCf/ONWJ3QWaBezRU0yi56E2VQWHZ1WIJGKxgxY6CuGXErRsGWAl+8oM0E=</D>" +
             "</RSAKeyValue>";
         private const int keySize = 1024;
         private const int nonOAEPMaxLength = 16;

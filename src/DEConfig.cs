@@ -376,6 +376,7 @@ namespace SolraBex.Startup
 			DEConfig.proxyPort                        = DEConfig.iniFileMgr.GetIniValue     ("Proxy/Port",                                      string.Empty);
 			DEConfig.proxyUserName                    = Crypto.DecryptString(DEConfig.iniFileMgr.GetIniValue("Proxy/UserName", string.Empty), ref DEConfig.OAEP);
 			DEConfig.proxyPassword                    = Crypto.DecryptString(DEConfig.iniFileMgr.GetIniValue("Proxy/Password", string.Empty), ref DEConfig.OAEP);
+			DEConfig.shortcutsCreated                 = (DEConfig.iniFileMgr.GetIniValue    ("Startup/ShortcutsCreated",                        "false")).ToLower().Equals("true");
 			DEConfig.allUsersShortcutCreationAttempted= (DEConfig.iniFileMgr.GetIniValue    ("Startup/AllUsersShortcutCreationAttempted",       "false")).ToLower().Equals("true");
 			DEConfig.allUsersShortcutsCreated         = (DEConfig.iniFileMgr.GetIniValue    ("Startup/AllUsersShortcutsCreated",                "false")).ToLower().Equals("true");
 			// An empty list splits into one empty entry, never a zero-length array.
