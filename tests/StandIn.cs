@@ -21,10 +21,7 @@ public sealed class StandIn : IDisposable
 
     public StandIn()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        Port = FreePort();
         ServiceUrl = "http://localhost:" + Port + "/Services/BaseService/Service.asmx";
 
         File.Copy(Path.Combine(Bin, "CPMain4.exe"), Path.Combine(ProgramFolder, "CPMain4.exe"));
@@ -34,6 +31,15 @@ public sealed class StandIn : IDisposable
 
         server = new BaseService.Server(Port, ProgramFolder, Bin);
         server.Start();
+    }
+
+    public static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
 
     public static string Temp()
@@ -52,17 +58,37 @@ public sealed class StandIn : IDisposable
         return dir;
     }
 
-    /// <summary>Runs mono RenmeDor.exe in the install folder and waits for it to end.</summary>
-    public static void RunLauncher(string install, params string[] args)
+    /// <summary>A SolraBex.ini in the install folder with the agency and the service location.</summary>
+    public static void Ini(string install, string agency, string location)
+    {
+        File.WriteAllText(Path.Combine(install, "SolraBex.ini"), "<SolraBex><Database><AgencyName><![CDATA[" + agency
+            + "]]></AgencyName><WebServiceLocation><![CDATA[" + location + "]]></WebServiceLocation></Database></SolraBex>");
+    }
+
+    /// <summary>
+    /// Runs mono RenmeDor.exe in the install folder and waits for it to end; with stuckOnDialog,
+    /// ends it once that holds (a dialog of another process can't be answered from here).
+    /// </summary>
+    public static void RunLauncher(string install, string[] args, Func<bool> stuckOnDialog = null)
     {
         var psi = new ProcessStartInfo("mono", "RenmeDor.exe " + string.Join(" ", args)) { WorkingDirectory = install, UseShellExecute = false };
         using (Process launcher = Process.Start(psi))
         {
-            if (!launcher.WaitForExit(90000))
+            for (int i = 0; i < 900 && !launcher.WaitForExit(100); i++)
+            {
+                if (stuckOnDialog != null && stuckOnDialog())
+                {
+                    Thread.Sleep(500);
+                    launcher.Kill();
+                    return;
+                }
+            }
+            if (!launcher.HasExited)
             {
                 launcher.Kill();
                 Assert.Fail("RenmeDor.exe did not end");
             }
+            Assert.Null(stuckOnDialog);
         }
     }
 
