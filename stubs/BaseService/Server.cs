@@ -261,6 +261,7 @@ namespace BaseService
                 w.WriteStartElement("soap", "Fault", SoapNamespace);
                 w.WriteElementString("faultcode", "soap:Server");
                 w.WriteElementString("faultstring", message);
+                w.WriteElementString("detail", "");
                 w.WriteEndElement();
             });
         }
