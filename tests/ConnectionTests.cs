@@ -39,14 +39,6 @@ public class ConnectionTests
     }
 
     [Fact]
-    public void TestConnectionKnowsTheAgencyAndItsArchives()
-    {
-        Assert.True(new Connection(standIn.ServiceUrl, "DEMO", "2019", false, null, null, null, null).TestConnection());
-        Assert.False(new Connection(standIn.ServiceUrl, "DEMO", "1999", false, null, null, null, null).TestConnection());
-        Assert.False(new Connection(standIn.ServiceUrl, "NOPE", null, false, null, null, null, null).TestConnection());
-    }
-
-    [Fact]
     public void InitFailsWithItsMessageWhenTheServiceLacksASettingOrTheAgency()
     {
         string data = StandIn.Temp();

@@ -46,4 +46,54 @@ public class SettingsTests
         Assert.Equal("CPMain2.exe", DEConfig.SolraBexDotNet2Executable);
         Assert.Equal("CPMain4.exe", DEConfig.SolraBexDotNet4Executable);
     }
+
+    [Fact]
+    public void EmptyProxyValuesDeleteTheirKeys()
+    {
+        string ini = Path.Combine(StandIn.Temp(), "SolraBex.ini");
+        DEConfig.Init(ini);
+        DEConfig.ProxyUri = "proxy.local";
+        DEConfig.ProxyUserName = "jane";
+        Assert.Contains("<URI>", File.ReadAllText(ini));
+
+        DEConfig.ProxyUri = "";
+        DEConfig.ProxyPort = "";
+        DEConfig.ProxyUserName = "";
+        DEConfig.ProxyPassword = "";
+        string left = File.ReadAllText(ini);
+        foreach (string key in new[] { "<URI>", "<Port>", "<UserName>", "<Password>" })
+            Assert.DoesNotContain(key, left);
+    }
+
+    [Fact]
+    public void NoSettingIsWrittenOnceSavingIsTurnedOff()
+    {
+        string ini = Path.Combine(StandIn.Temp(), "SolraBex.ini");
+        DEConfig.Init(ini);
+        DEConfig.AgencyName = "DEMO";
+        string saved = File.ReadAllText(ini);
+
+        DEConfig.CanSaveSettings = false;
+        DEConfig.AgencyName = "OTHER";
+        DEConfig.CanSaveSettings = true;
+
+        Assert.Equal("OTHER", DEConfig.AgencyName);
+        Assert.Equal(saved, File.ReadAllText(ini));
+    }
+
+    [Fact]
+    public void AnUnreadableFileIsReplaced()
+    {
+        string ini = Path.Combine(StandIn.Temp(), "SolraBex.ini");
+        File.WriteAllText(ini, "<?xml version=\"1.0\"?><SolraBex><Database>");
+        using (var dialogs = new Dialogs())
+        {
+            DEConfig.Init(ini);
+            Assert.Equal(new[] { "Ini FileMgr" }, dialogs.Captions);
+        }
+        Assert.Equal("", DEConfig.AgencyName);
+        Assert.Equal("<SolraBex />", File.ReadAllText(ini));
+        DEConfig.AgencyName = "DEMO";
+        Assert.Contains("DEMO", File.ReadAllText(ini));
+    }
 }
