@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 using SolraBex.Startup;
 using Xunit;
@@ -119,6 +122,80 @@ public class UpdateTests
             Assert.Equal(new[] { "SolraBex Error", "Update Failed" }, dialogs.Captions);
         }
         Assert.False(File.Exists(Path.Combine(target.TargetVersionFolder, "update.completed")));
+    }
+
+    [Fact]
+    public void ClosingTheUpdateWindowAsksThenCancelsTheFilesNotYetBegun()
+    {
+        // An update host that holds back the first download until the test lets it go.
+        int gatePort = StandIn.FreePort();
+        var gate = new HttpListener();
+        gate.Prefixes.Add("http://localhost:" + gatePort + "/");
+        gate.Start();
+        var requested = new ManualResetEvent(false);
+        var release = new ManualResetEvent(false);
+        var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create))
+        using (var entry = new StreamWriter(archive.CreateEntry("a.txt").Open()))
+            entry.Write("hello");
+        new Thread(() =>
+        {
+            for (HttpListenerContext c; (c = gate.GetContext()) != null; c.Response.Close())
+            {
+                if (!c.Request.Url.AbsolutePath.EndsWith(".zip"))
+                    continue;
+                requested.Set();
+                release.WaitOne();
+                c.Response.OutputStream.Write(zip.ToArray(), 0, zip.ToArray().Length);
+            }
+        }) { IsBackground = true }.Start();
+
+        string data = StandIn.Temp();
+        File.WriteAllText(Path.Combine(data, "agencies.xml"), "<agencies><agency name=\"GATE\"><setting key=\"versionNumber\" value=\"7.0.0.0\" />"
+            + "<setting key=\"hostingBaseURL\" value=\"http://localhost:" + gatePort + "\" /><setting key=\"updateFileLogin\" value=\"\" />"
+            + "<setting key=\"updateFilePassword\" value=\"\" /><setting key=\"crystalReportsUrl\" value=\"\" /></agency></agencies>");
+        int port = StandIn.FreePort();
+        var server = new BaseService.Server(port, standIn.ProgramFolder, data);
+        server.Start();
+        try
+        {
+            var conn = new Connection("http://localhost:" + port + "/Services/BaseService/Service.asmx", "GATE", null, false, null, null, null, null);
+            conn.Init();
+            VersionInfo target = Target(conn.VersionNumber);
+            Directory.CreateDirectory(target.TargetVersionFolder);
+            File.WriteAllText(Path.Combine(target.TargetVersionFolder, "CPMain4.exe.config"), "<configuration>"
+                + "<dependentAssembly><assemblyIdentity name=\"a\" extension=\"txt\" size=\"5\" md5sum=\"5d41402abc4b2a76b9719d911017c592\" /></dependentAssembly>"
+                + "<dependentAssembly><assemblyIdentity name=\"b\" extension=\"txt\" size=\"5\" md5sum=\"x\" /></dependentAssembly></configuration>");
+
+            var form = new UpdateForm(conn, target);
+            using (var dialogs = new Dialogs(DialogResult.Yes))
+            {
+                new Thread(() =>
+                {
+                    requested.WaitOne(20000);
+                    form.BeginInvoke((MethodInvoker)form.Close);
+                    while (dialogs.Captions.Length == 0)
+                        Thread.Sleep(50);
+                    Thread.Sleep(500);
+                    release.Set();
+                }).Start();
+                Application.Run(form);
+                Assert.Equal(new[] { "Cancel Update" }, dialogs.Captions);
+            }
+
+            Assert.False(form.UpdateCompleted);
+            Assert.Equal(new[] { "Downloading a.txt" }, File.ReadAllLines(Path.Combine(target.TargetVersionFolder, "update.log")));
+            string summary = Path.Combine(target.WorkingFolder, "ClientMetrics_UpdateSummary.log");
+            for (int i = 0; i < 100 && !File.Exists(summary); i++)
+                Thread.Sleep(50);
+            Assert.EndsWith("|1", File.ReadAllLines(summary).Single());
+            Assert.False(File.Exists(Path.Combine(target.TargetVersionFolder, "update.completed")));
+        }
+        finally
+        {
+            server.Stop();
+            gate.Close();
+        }
     }
 
     [Fact]
