@@ -43,7 +43,6 @@ public class FormTests
             Assert.False(advanced.Visible);
 
             int basicWidth = form.Width;
-            Control<LinkLabel>(form, "lnkToggleAdvanced").Links[0].Enabled = true;
             form.GetType().GetMethod("lnkToggleAdvanced_LinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
             Assert.True(advanced.Visible);
             Assert.True(form.Width > basicWidth);
