@@ -146,7 +146,8 @@ public class UpdateTests
                     continue;
                 requested.Set();
                 release.WaitOne();
-                c.Response.OutputStream.Write(zip.ToArray(), 0, zip.ToArray().Length);
+                byte[] body = zip.ToArray();
+                c.Response.OutputStream.Write(body, 0, body.Length);
             }
         }) { IsBackground = true }.Start();
 

@@ -74,10 +74,11 @@ namespace BaseService
             try
             {
                 string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
+                int fileStart = path.IndexOf('/', "/Updates/".Length) + 1;
                 if (context.Request.HttpMethod == "POST" && path == ServicePath)
                     soap(context.Request.InputStream, response);
-                else if (context.Request.HttpMethod == "GET" && path.StartsWith("/Updates/Version_") && path.IndexOf('/', 10) > 0)
-                    update(path.Substring(path.IndexOf('/', 10) + 1), response);
+                else if (context.Request.HttpMethod == "GET" && path.StartsWith("/Updates/Version_") && fileStart > 0)
+                    update(path.Substring(fileStart), response);
                 else
                     response.StatusCode = 404;
             }
