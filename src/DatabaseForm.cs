@@ -469,9 +469,8 @@ namespace SolraBex.Startup
 		{
 			this.pnlAdvanced.Visible = enabled;
 			this.lnkToggleAdvanced.Text = enabled ? "Basic" : "Advanced";
-			// Width follows the panel's visibility, so the toggle link and the constructor both
-			// keep size and state in step.
-			this.Width = this.pnlAdvanced.Visible ? this._fullWidth : this._contractedWidth;
+			// Width follows the requested state: the panel's Visible reads false until the form is shown.
+			this.Width = enabled ? this._fullWidth : this._contractedWidth;
 		}
 	}
 }

@@ -77,6 +77,20 @@ public class FormTests
     }
 
     [Fact]
+    public void TheConnectionDialogOpensWithItsAdvancedFieldsWhenAskedTo()
+    {
+        DEConfig.Init(Path.Combine(StandIn.Temp(), "SolraBex.ini"));
+        using (var basic = new DatabaseForm(false))
+        using (var advanced = new DatabaseForm(true))
+        {
+            basic.Show();
+            advanced.Show();
+            Assert.True(advanced.Width > basic.Width);
+            Assert.True(Control<Panel>(advanced, "pnlAdvanced").Visible);
+        }
+    }
+
+    [Fact]
     public void TheProgressWindowIsUpdatedFromAnotherThread()
     {
         var form = new ProgressForm();
