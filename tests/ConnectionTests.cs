@@ -17,18 +17,10 @@ public class ConnectionTests
         this.standIn = standIn;
     }
 
-    Connection Connect(string agency)
-    {
-        var conn = new Connection(standIn.ServiceUrl, agency, null, false, null, null, null, null);
-        Assert.True(conn.TestConnection());
-        conn.Init();
-        return conn;
-    }
-
     [Fact]
     public void InitMapsTheVersionSettings()
     {
-        Connection conn = Connect("DEMO");
+        Connection conn = standIn.Connect("DEMO");
 
         string host = "http://localhost:" + standIn.Port;
         Assert.Equal("7.0.0.0", conn.VersionNumber);
@@ -63,7 +55,7 @@ public class ConnectionTests
     [Fact]
     public void GetUpdateFilesSkipsPresentFilesAndHonoursUpdateCompleted()
     {
-        Connection conn = Connect("DEMO");
+        Connection conn = standIn.Connect("DEMO");
         var target = new VersionInfo(StandIn.Temp()) { TargetVersionNumber = new Version(conn.VersionNumber) };
         Directory.CreateDirectory(target.TargetVersionFolder);
         File.Copy(Path.Combine(standIn.ProgramFolder, "CPMain4.exe"), Path.Combine(target.TargetVersionFolder, "CPMain4.exe"));
@@ -79,7 +71,7 @@ public class ConnectionTests
     [Fact]
     public void MetricsAndThePreDownloadVersionReachTheService()
     {
-        Connection conn = Connect("DEMO");
+        Connection conn = standIn.Connect("DEMO");
         var client = new ClientIdentification();
         client.Populate();
         client.AgencyName = "DEMO";
@@ -90,13 +82,13 @@ public class ConnectionTests
         Assert.Equal(new[] { string.Join("|", "DEMO", client.DomainName, client.HostName, client.MachineName, client.UserName, client.UserDomain,
             "7.1.0.0", "3", "4096", "1200", "1", "one file failed") }, File.ReadAllLines(log));
         Assert.Equal("7.1.0.0", conn.GetPreDownloadVersion());
-        Assert.Equal("", Connect("OLD").GetPreDownloadVersion());
+        Assert.Equal("", standIn.Connect("OLD").GetPreDownloadVersion());
     }
 
     [Fact]
     public void AVersionBelow65OffersTheCrystalReportsDownload()
     {
-        Connection conn = Connect("OLD");
+        Connection conn = standIn.Connect("OLD");
         Assert.True(new Version(conn.VersionNumber).CompareTo(new Version(6, 5)) < 0);
 
         using (var form = new CrystalReportsDownloadForm(conn.CrystalReportsUrl))

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using SolraBex.Startup;
 using Xunit;
 
 /// <summary>
@@ -31,6 +32,15 @@ public sealed class StandIn : IDisposable
 
         server = new BaseService.Server(Port, ProgramFolder, Bin);
         server.Start();
+    }
+
+    /// <summary>A connection to the agency at this stand-in, tested and initialised.</summary>
+    public Connection Connect(string agency)
+    {
+        var conn = new Connection(ServiceUrl, agency, null, false, null, null, null, null);
+        Assert.True(conn.TestConnection());
+        conn.Init();
+        return conn;
     }
 
     public static int FreePort()

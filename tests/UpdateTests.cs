@@ -87,8 +87,7 @@ public class UpdateTests
     [Fact]
     public void TheUpdateWindowCopiesFromThePreviousVersionAndDownloadsTheRest()
     {
-        var conn = new Connection(standIn.ServiceUrl, "DEMO", null, false, null, null, null, null);
-        conn.Init();
+        Connection conn = standIn.Connect("DEMO");
         VersionInfo target = Target(conn.VersionNumber);
         string previous = Directory.CreateDirectory(Path.Combine(target.WorkingFolder, "Version_6.9.0.0")).FullName;
         File.Copy(Path.Combine(standIn.ProgramFolder, "CPMain4.exe"), Path.Combine(previous, "CPMain4.exe"));
@@ -109,8 +108,7 @@ public class UpdateTests
     [Fact]
     public void AFailedDownloadIsReportedAndTheUpdateNotCompleted()
     {
-        var conn = new Connection(standIn.ServiceUrl, "DEMO", null, false, null, null, null, null);
-        conn.Init();
+        Connection conn = standIn.Connect("DEMO");
         VersionInfo target = Target(conn.VersionNumber);
         Directory.CreateDirectory(target.TargetVersionFolder);
         File.WriteAllText(Path.Combine(target.TargetVersionFolder, "CPMain4.exe.config"),
