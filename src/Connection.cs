@@ -236,13 +236,21 @@ namespace SolraBex.Startup {
         /// <param name="targetVersion">The version to save to</param>
         private void downloadFile(UpdateFile file, VersionInfo targetVersion) {
             string tempFile = Path.GetTempFileName();
-            WebClient.DownloadFile(String.Format("{0}.zip", file.Filename), tempFile);
+            try {
+                WebClient.DownloadFile(String.Format("{0}.zip", file.Filename), tempFile);
 
-            string extractionFolder = String.IsNullOrWhiteSpace(file.Culture) ? targetVersion.TargetVersionFolder
-                                                                              : Path.Combine(targetVersion.TargetVersionFolder, file.Culture);
+                string extractionFolder = String.IsNullOrWhiteSpace(file.Culture) ? targetVersion.TargetVersionFolder
+                                                                                  : Path.Combine(targetVersion.TargetVersionFolder, file.Culture);
 
-            ZipFile.ExtractToDirectory(tempFile, extractionFolder);
-            File.Delete(tempFile);
+                //ExtractToDirectory does not overwrite, so the outdated copy (made writable by RetrieveFile) goes first.
+                string existingFile = Path.Combine(targetVersion.TargetVersionFolder, file.Filename);
+                if (File.Exists(existingFile)) {
+                    File.Delete(existingFile);
+                }
+                ZipFile.ExtractToDirectory(tempFile, extractionFolder);
+            } finally {
+                File.Delete(tempFile);
+            }
         }
 
         /// <summary>

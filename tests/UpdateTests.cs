@@ -91,8 +91,15 @@ public class UpdateTests
         VersionInfo target = Target(conn.VersionNumber);
         string previous = Directory.CreateDirectory(Path.Combine(target.WorkingFolder, "Version_6.9.0.0")).FullName;
         File.Copy(Path.Combine(standIn.ProgramFolder, "CPMain4.exe"), Path.Combine(previous, "CPMain4.exe"));
+        // A damaged copy already in the version folder is replaced.
+        Directory.CreateDirectory(Path.Combine(target.TargetVersionFolder, "de"));
+        File.WriteAllText(Path.Combine(target.TargetVersionFolder, "de", "readme.txt"), "Hal");
 
-        Assert.True(RunUpdateForm(conn, target));
+        using (var dialogs = new Dialogs())
+        {
+            Assert.True(RunUpdateForm(conn, target));
+            Assert.Empty(dialogs.Captions);
+        }
 
         Assert.Equal(new[] { "Copying CPMain4.exe", "Downloading " + Path.Combine("de", "readme.txt") },
             File.ReadAllLines(Path.Combine(target.TargetVersionFolder, "update.log")));
