@@ -96,7 +96,7 @@ namespace SolraBex.Startup
             
             var fileList = new List<UpdateFile>();
             
-            var xmlReader = new XmlTextReader(configFileName);
+            using var xmlReader = new XmlTextReader(configFileName);
             // Turns off resolution of external entities while reading the manifest.
             xmlReader.XmlResolver = null;
             // Each file entry is built from a dependentAssembly element and its child elements; a
@@ -144,7 +144,7 @@ namespace SolraBex.Startup
                             {
                                 string[] parts = xmlReader.Value.Split(new char[] { '.' }, 4);
                                 if (parts.Length == 4)
-                                    updateFile.Version = new Version(short.Parse(parts[0]), short.Parse(parts[1]), short.Parse(parts[2]), short.Parse(parts[3]));
+                                    updateFile.Version = new Version(int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]));
                             }
                         }
                         break;

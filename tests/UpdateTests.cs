@@ -21,7 +21,7 @@ public class UpdateTests
 
     const string Manifest = @"<configuration><runtime><assemblyBinding xmlns=""urn:schemas-microsoft-com:asm.v1"">
         <dependentAssembly><assemblyIdentity name=""Core"" extension=""dll"" size=""5"" md5sum=""5d41402abc4b2a76b9719d911017c592"" />
-          <bindingRedirect oldVersion=""0.0.0.0-2.1.0.7"" newVersion=""2.1.0.7"" /></dependentAssembly>
+          <bindingRedirect oldVersion=""0.0.0.0-2.1.40000.7"" newVersion=""2.1.40000.7"" /></dependentAssembly>
         <dependentAssembly><assemblyIdentity name=""Core.resources"" extension=""dll"" size=""5"" md5sum=""5d41402abc4b2a76b9719d911017c592"" culture=""de"" /></dependentAssembly>
         <dependentAssembly><assemblyIdentity name=""RenmeDor"" extension=""exe"" size=""1"" md5sum=""x"" /></dependentAssembly>
         <dependentAssembly><assemblyIdentity name=""../../Evil"" extension=""dll"" size=""1"" md5sum=""x"" /></dependentAssembly>
@@ -36,10 +36,12 @@ public class UpdateTests
 
         Assert.Equal(new[] { "Core.dll", Path.Combine("de", "Core.resources.dll"), "RenmeDor.exe", "../../Evil.dll" },
             files.Select(f => f.Filename));
-        Assert.Equal(new Version(2, 1, 0, 7), files[0].Version);
+        Assert.Equal(new Version(2, 1, 40000, 7), files[0].Version);
         Assert.Null(files[1].Version);
         Assert.Equal(new[] { false, false, true, false }, files.Select(f => f.IsStartupFile));
         Assert.Null(UpdateFile.CreateFromConfig(config + ".missing"));
+        // The manifest is closed once read.
+        File.Open(config, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
     }
 
     [Fact]
