@@ -157,12 +157,11 @@ namespace SolraBex.Startup
         public bool SetIniValue(string XPath, string Value)
         {
             // Passing true builds any missing path elements, so this fails only when the XPath is
-            // empty or the final node has no CDATA first child.
+            // empty, no file is loaded, or the final node has no CDATA first child.
             XmlNode ParentNode = ExtractXmlNode(XPath, true);
             if (ParentNode == null)
                 return false;
-            SetValue(ParentNode, Value);
-            return true;
+            return SetValue(ParentNode, Value);
         }
 
         /// <summary>
@@ -217,10 +216,13 @@ namespace SolraBex.Startup
             ParentNode = m_XmlIniFile.SelectSingleNode(XPath);
             if (ParentNode != null)
                 return ParentNode;
-            // Creation starts from the first child of the document, which is taken to be the root
-            // element. For example, "Root/A/B" would make Root itself a child of the root, so
-            // paths should be given relative to the root element.
-            ParentNode = m_XmlIniFile.FirstChild;
+            // Creation starts from the root element, so an XML declaration before it is passed
+            // over. For example, "Root/A/B" would make Root itself a child of the root, so
+            // paths should be given relative to the root element. With no file loaded there is
+            // no root and nothing is found.
+            ParentNode = m_XmlIniFile.DocumentElement;
+            if (ParentNode == null)
+                return null;
             string[] Elements = XPath.Split('/');
             for (int i = 0; i < Elements.Length; i++)
             {
@@ -265,9 +267,8 @@ namespace SolraBex.Startup
         {
             if (myXmlNode == null)
                 return null;
-            // This throws NullReferenceException when the node has no children, for example a
-            // plain intermediate element.
-            if (myXmlNode.FirstChild.GetType().ToString() != "System.Xml.XmlCDataSection")
+            // A node with no children, for example a plain intermediate element, has no value.
+            if (myXmlNode.FirstChild?.GetType().ToString() != "System.Xml.XmlCDataSection")
                 return null;
             myXmlNode = myXmlNode.FirstChild;
             return myXmlNode.Value;
@@ -282,9 +283,8 @@ namespace SolraBex.Startup
         {
             if (myXmlNode == null)
                 return false;
-            // Fails when the first child is not CDATA. A node with no children throws here instead
-            // of returning false.
-            if (myXmlNode.FirstChild.GetType().ToString() != "System.Xml.XmlCDataSection")
+            // Fails when the first child is not CDATA, or when the node has no children.
+            if (myXmlNode.FirstChild?.GetType().ToString() != "System.Xml.XmlCDataSection")
                 return false;
             myXmlNode = myXmlNode.FirstChild;
             myXmlNode.Value = Value;

@@ -82,6 +82,23 @@ public class SettingsTests
     }
 
     [Fact]
+    public void AFileWithADeclarationOrEmptyElementsIsReadAndWritten()
+    {
+        string ini = Path.Combine(StandIn.Temp(), "SolraBex.ini");
+        File.WriteAllText(ini, "<?xml version=\"1.0\"?><SolraBex><Database><AgencyName /></Database></SolraBex>");
+        DEConfig.Init(ini);
+        Assert.Equal("", DEConfig.AgencyName);
+        DEConfig.WebServiceLocation = "http://localhost:8088/Services/BaseService/Service.asmx";
+        DEConfig.Init(ini);
+        Assert.Equal("http://localhost:8088/Services/BaseService/Service.asmx", DEConfig.WebServiceLocation);
+
+        var mgr = new IniFileMgr();
+        Assert.True(mgr.OpenIniFile(ini, "SolraBex"));
+        Assert.False(mgr.SetIniValue("Database/AgencyName", "DEMO"));
+        Assert.False(new IniFileMgr().SetIniValue("Database/AgencyName", "DEMO"));
+    }
+
+    [Fact]
     public void AnUnreadableFileIsReplaced()
     {
         string ini = Path.Combine(StandIn.Temp(), "SolraBex.ini");
