@@ -97,7 +97,7 @@ namespace SolraBex.Startup
                         int newPort = int.Parse(this.Port);
                         proxy = new WebProxy(this.Uri, newPort);
                     }
-                    catch (FormatException)
+                    catch (Exception ex) when (ex is FormatException || ex is ArgumentNullException)
                     {
                         proxy = new WebProxy(this.Uri);
                     }

@@ -28,12 +28,10 @@ namespace SolraBex.Startup
                 {
                     throw new Exception("Error getting version information.\nThe name of the folder \"" + folderName + "\" is incorrectly formed.  SolraBex expects the folder name to be of the form Version_X.X.X.X ");
                 }
-                // Each part must fit Int16: a part of 40000 fails parsing and the result stays
-                // 0.0.0.0.
-                int major = Int16.Parse(splitString[0]);
-                int minor = Int16.Parse(splitString[1]);
-                int buildNum = Int16.Parse(splitString[2]);
-                int revision = Int16.Parse(splitString[3]);
+                int major = Int32.Parse(splitString[0]);
+                int minor = Int32.Parse(splitString[1]);
+                int buildNum = Int32.Parse(splitString[2]);
+                int revision = Int32.Parse(splitString[3]);
                 version = new Version(major, minor, buildNum, revision);
             }
             catch (Exception ex)

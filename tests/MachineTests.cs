@@ -24,6 +24,14 @@ public class MachineTests
             Assert.Equal(new Uri("http://other.local/"), proxy.Address);
             Assert.Null(proxy.Credentials);
 
+            using (var dialogs = new Dialogs())
+            {
+                new DEProxy("third.local", null, null, null).SetGlobalProxy();
+                Assert.Empty(dialogs.Captions);
+            }
+            proxy = (WebProxy)WebRequest.DefaultWebProxy;
+            Assert.Equal(new Uri("http://third.local/"), proxy.Address);
+
             new DEProxy("", "", null, null).SetGlobalProxy();
             Assert.Same(proxy, WebRequest.DefaultWebProxy);
         }
@@ -87,8 +95,8 @@ public class MachineTests
         using (var dialogs = new Dialogs())
         {
             Assert.Equal(new Version(0, 0, 0, 0), VersionUtility.getVersionFromFolderName(Path.Combine(dir, "Version_7.0")));
-            Assert.Equal(new Version(0, 0, 0, 0), VersionUtility.getVersionFromFolderName(Path.Combine(dir, "Version_7.0.40000.1")));
-            Assert.Equal(new[] { "SolraBex Error", "SolraBex Error" }, dialogs.Captions);
+            Assert.Equal(new Version(7, 0, 40000, 1), VersionUtility.getVersionFromFolderName(Path.Combine(dir, "Version_7.0.40000.1")));
+            Assert.Equal(new[] { "SolraBex Error" }, dialogs.Captions);
         }
     }
 
