@@ -411,7 +411,7 @@ namespace SolraBex.Startup
 					this.txtUri.Text.Trim(),
 					this.txtPort.Text.Trim(),
 					this.txtUsername.Text.Trim(),
-					this.txtPassword.Text.Trim()
+					this.txtPassword.Text
 					);
 
 				valid = Startup.connection.TestConnection();
@@ -433,9 +433,8 @@ namespace SolraBex.Startup
 
 		private void btnOK_Click(object sender, System.EventArgs e)
 		{
-			// Only an empty agency name is rejected here; whitespace-only input passes this check
-			// and is trimmed to empty later.
-			if (this.txtAgencyName.Text.Length == 0)
+			// An agency name of only spaces is rejected as empty, since it is trimmed when used.
+			if (this.txtAgencyName.Text.Trim().Length == 0)
 			{
 				MessageBox.Show(this, "Agency Name is required.", "Invalid Data Entry", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				this.txtAgencyName.Focus();

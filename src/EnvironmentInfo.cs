@@ -73,10 +73,8 @@ namespace SolraBex.Startup
                                 disk_properties.Properties["Size"].Value,
                                 disk_properties.Properties["FreeSpace"].Value,
                                 NewLine);
-                            // The cast throws if the value is null; this is caught below and
-                            // reported as a disk error, which drops the disk lines gathered so
-                            // far.
-                            if (!(Boolean)disk_properties.Properties["QuotasDisabled"].Value)
+                            // A disk that does not report its quota state (null) is not marked.
+                            if (disk_properties.Properties["QuotasDisabled"].Value is false)
                             {
                                 disk.AppendFormat("Quotas Enabled{0}", NewLine);
                             }

@@ -164,21 +164,20 @@ namespace SolraBex.Startup
                     String currAssemblyPath = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
                     FileInfo fInfo = new FileInfo(Path.Combine(currAssemblyPath, "ErrorLog.txt"));
                     // AppendText creates the file if it is missing and always appends to the end.
-                    StreamWriter sw = fInfo.AppendText();
+                    using StreamWriter sw = fInfo.AppendText();
                     sw.WriteLine((String)exceptionInfo);
                     sw.Flush();
                     sw.Close();
                 }
                 catch (UnauthorizedAccessException)
                 {
-                    // After the first failure has been shown, later failures fall through and
-                    // return true even though nothing was written.
+                    // Only the first failure is shown; every failure returns false.
                     if (!fileAccessErrorDisplayed)
                     {
                         fileAccessErrorDisplayed = true;
                         MessageBox.Show("There was an error writing to the Error Log.  You do not have permission to write to the file.", "Error Writing to the Error Log", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        return false;
                     }
+                    return false;
                 }
                 catch (Exception e)
                 {
@@ -186,8 +185,8 @@ namespace SolraBex.Startup
                     {
                         fileAccessErrorDisplayed = true;
                         MessageBox.Show(e.Message, "Error Writing to ErrorLog.", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        return false;
                     }
+                    return false;
                 }
 
                 return true;

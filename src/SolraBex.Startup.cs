@@ -207,7 +207,7 @@ namespace SolraBex.Startup
                 {
                     MessageBox.Show(
                         string.Format("{0} began updating this copy of SolraBex at {1}.  Please wait a few minutes and try running SolraBex again.",
-                         ld.lockUser, ld.lockDate.ToLongTimeString()),
+                         ld?.lockUser, ld?.lockDate.ToLongTimeString()),
                         "SolraBex"
                         );
                 }

@@ -23,8 +23,9 @@ namespace SolraBex.Startup
             set
             {
                 this.targetVersionNumber = value;
-                // Changing the target version clears the cached previous folder so that it is
-                // recomputed for the new target.
+                // Changing the target version clears the cached target and previous folders so
+                // that they are recomputed for the new target.
+                this.targetVersionFolder = null;
                 this.previousVersionFolder = null;
             }
         }
@@ -51,7 +52,7 @@ namespace SolraBex.Startup
                 if (targetVersionFolder == null)
                 {
                     // The folder name needs both the version and the working folder; the path is
-                    // computed once and then cached.
+                    // cached until the target version changes.
                     if (this.TargetVersionNumber == null || this.WorkingFolder == null)
                     {
                         throw new Exception("Error, unable to resolve the target version folder because either the target version number or the working folder is not initialized");
@@ -167,7 +168,7 @@ namespace SolraBex.Startup
                 }
             }
 
-            // Setting the version also clears the cached previous folder.
+            // Setting the version also clears the cached target and previous folders.
             this.TargetVersionNumber = maxVersion;
         }
     }
