@@ -24,7 +24,7 @@ namespace SolraBex.Startup
             // fail here in the constructor rather than on the first download.
             if (!ValidateHTTPAddress(url, login, password))
             {
-                throw new Exception(String.Format("{0} is unable to retrieve \"{1}.txt\" from \"" + url + "\" to download the latest update.\n", "RenmeDor.exe", "CPMain4.exe.config"));
+                throw new Exception(String.Format("{0} is unable to retrieve \"{1}.txt\" from \"" + url + "\" to download the latest update.\n", Connection.STARTUP_EXE_NAME, Connection.CONFIG_FILE));
             }
 
             // Always true in the constructor, because the field has just been initialised to null.
@@ -44,7 +44,7 @@ namespace SolraBex.Startup
 
             // Path.Combine is used on a URL here; it does not add a separator because the
             // constructor has already added a trailing forward slash.
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(System.IO.Path.Combine(url, "CPMain4.exe.config.txt"));
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(System.IO.Path.Combine(url, Connection.CONFIG_FILE + ".txt"));
             request.Credentials = new NetworkCredential(login, password);
             HttpWebResponse resp = null;
             try

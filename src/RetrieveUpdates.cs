@@ -57,7 +57,7 @@ namespace SolraBex.Startup
             {    // if the update wasn't successful, don't move the directories
                 // The "update.completed" marker is written only when every file was processed
                 // without a cancel.
-                File.Create(Path.Combine(targetVersion.TargetVersionFolder, "update.completed")).Close();
+                File.Create(Path.Combine(targetVersion.TargetVersionFolder, Connection.UPDATE_COMPLETED_FILE)).Close();
             }
 
             this.updateEnded = System.DateTime.Now;

@@ -45,7 +45,7 @@ namespace SolraBex.Startup
         /// </summary>
         private static string findIniFile()
         {
-            return Path.Combine(Application.StartupPath, "SolraBex.ini");
+            return Path.Combine(Application.StartupPath, Connection.STARTUP_INI_NAME);
         }
 
         /// <summary>
@@ -66,8 +66,8 @@ namespace SolraBex.Startup
                 }
                 else
                 {
-                      if (!File.Exists(Path.Combine(versionDirectory, "CPMain4.exe")))
-                        sError = "unable to find the file \"" + Path.Combine(versionDirectory, "CPMain4.exe");
+                      if (!File.Exists(Path.Combine(versionDirectory, Connection.CPMAIN_EXE_NAME)))
+                        sError = "unable to find the file \"" + Path.Combine(versionDirectory, Connection.CPMAIN_EXE_NAME);
                 }
 
                 // Any collected message turns into an exception so that it is logged by the shared
@@ -81,7 +81,7 @@ namespace SolraBex.Startup
                 // Needs both the command line arguments and the connection to be set, so this only
                 // runs after Main has parsed the arguments and connected.
                 string strCpMainArgs = cmdArguments.getCPMainArgs(connection);
-                ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(versionDirectory, "CPMain4.exe"), strCpMainArgs);
+                ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(versionDirectory, Connection.CPMAIN_EXE_NAME), strCpMainArgs);
                 Process.Start(psi);
             }
             catch (Exception err)
@@ -379,7 +379,7 @@ namespace SolraBex.Startup
                 // service.
                 vInfo.setNewestVersionAsTargetVerson();
 
-                if (File.Exists(Path.Combine(vInfo.TargetVersionFolder, "CPMain4.exe")))
+                if (File.Exists(Path.Combine(vInfo.TargetVersionFolder, Connection.CPMAIN_EXE_NAME)))
                 {
                     Startup.launchVersion(vInfo.TargetVersionFolder);
                     return true;

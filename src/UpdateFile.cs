@@ -155,7 +155,7 @@ namespace SolraBex.Startup
                         {
                             // Compares the bare file name, so the startup file is recognised only
                             // when it has no culture subfolder.
-                            if (string.Equals(updateFile.filename, "RenmeDor.exe"))
+                            if (string.Equals(updateFile.filename, Connection.STARTUP_EXE_NAME))
                             {
                                 updateFile.IsStartupFile = true;
                             }
