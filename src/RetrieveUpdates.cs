@@ -35,7 +35,7 @@ namespace SolraBex.Startup
         /// </summary>
         protected override void DoWork()
         {
-            bool updateSuccessfull = false;
+            bool updateCancelled = false;
 
             this.updateStarted = DateTime.Now;
 
@@ -47,13 +47,12 @@ namespace SolraBex.Startup
                 if (base.CancelRequested)
                 {
                     base.AcknowledgeCancel();
-                    // Despite its name, this flag is set only on cancel, and it is what stops the
-                    // marker file below from being written.
-                    updateSuccessfull = true;
+                    // A cancel stops the marker file below from being written.
+                    updateCancelled = true;
                 }
             }
 
-            if (!updateSuccessfull)
+            if (!updateCancelled)
             {    // if the update wasn't successful, don't move the directories
                 // The "update.completed" marker is written only when every file was processed
                 // without a cancel.
@@ -97,7 +96,7 @@ namespace SolraBex.Startup
                         // ExistsInFolder is used here as the integrity check after the download,
                         // and the error message treats a failure as a bad checksum.
                         if (!file.ExistsInFolder(targetVersion.TargetVersionFolder))
-                            throw new Exception(String.Format("The file downloaded was corrupt; invalid checksum."));
+                            throw new Exception("The file downloaded was corrupt; invalid checksum.");
                     }
                 }
                 catch (Exception ex)
