@@ -89,7 +89,7 @@ namespace SolraBex.Startup
             if (RegistryUtil.GetValueEx(Registry.LocalMachine, "SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Client", "Install", -1) == 1)
             {
                 // .NET 4.0 Client is installed
-                vers.Add(String.Format("4.0-CLIENT:0"));
+                vers.Add("4.0-CLIENT:0");
             }
 
             // Client and Full are checked separately, so both can be listed, and neither reports a
@@ -97,7 +97,7 @@ namespace SolraBex.Startup
             if (RegistryUtil.GetValueEx(Registry.LocalMachine, "SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full", "Install", -1) == 1)
             {
                 // .NET 4.0 Full is installed
-                vers.Add(String.Format("4.0-FULL:0"));
+                vers.Add("4.0-FULL:0");
             }
 
             // return "|" pipe delimited vesion string
