@@ -66,7 +66,7 @@ namespace SolraBex.Startup
                     {
                         // DriveType 3 is a local fixed disk; network, removable and optical drives
                         // are skipped.
-                        if ((uint)disk_properties.Properties["DriveType"].Value == (uint)3)
+                        if ((uint)disk_properties.Properties["DriveType"].Value == 3)
                         {
                             disk.AppendFormat("Drive {0}   Size: {1}     Free Space: {2}{3}",
                                 disk_properties.Properties["Name"].Value,

@@ -43,7 +43,6 @@ namespace SolraBex.Startup
 
         public static Version getVersionFromConfigFile(String path, String fileName)
         {
-            Version version = new Version();
             int major = 0;
             int minor = 0;
             int build = 0;
@@ -58,8 +57,8 @@ namespace SolraBex.Startup
             {
                 // Each add element needs both key and value attributes, otherwise the lookup
                 // throws.
-                String key = xNode.Attributes["key"].Value.ToString();
-                String val = xNode.Attributes["value"].Value.ToString();
+                String key = xNode.Attributes["key"].Value;
+                String val = xNode.Attributes["value"].Value;
                 if (key.Equals("VersionMajor"))
                 {
                     major = Int32.Parse(val);
