@@ -103,11 +103,11 @@ namespace SolraBex.Startup
 
             char[] inputChars = input.ToCharArray();
             byte[] outputArray = new byte[inputChars.Length / 2];
-            char[] abcdef = {'0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C',
+            char[] hexDigits = {'0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C',
                 'D', 'E', 'F'};
             for (int i = 0; i < inputChars.Length; i += 2) {
-                outputArray[i / 2] = (byte) ((Array.IndexOf(abcdef, inputChars[i]) << 4)
-                    + Array.IndexOf(abcdef, inputChars[i + 1]));
+                outputArray[i / 2] = (byte) ((Array.IndexOf(hexDigits, inputChars[i]) << 4)
+                    + Array.IndexOf(hexDigits, inputChars[i + 1]));
             }
 
             return outputArray;
