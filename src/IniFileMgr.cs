@@ -132,8 +132,8 @@ namespace SolraBex.Startup
                 // Clears the whole in-memory document, including any earlier settings.
                 m_XmlIniFile.RemoveAll();
                 // An invalid element name throws and is reported in the catch below.
-                XmlNode CaseMainScript = m_XmlIniFile.CreateElement(XmlScriptName);
-                m_XmlIniFile.AppendChild(CaseMainScript);
+                XmlNode RootNode = m_XmlIniFile.CreateElement(XmlScriptName);
+                m_XmlIniFile.AppendChild(RootNode);
                 m_XmlIniFile.Save(FileName);
             }
             catch (Exception exc)
