@@ -47,8 +47,7 @@ namespace SolraBex.Startup
         {
             get
             {
-                // Logic: If targetVersionFolder does not exist, attempt to build it
-                // Actor: SolraBexLauncher
+                // If targetVersionFolder does not exist, attempt to build it
                 if (targetVersionFolder == null)
                 {
                     // The folder name needs both the version and the working folder; the path is
@@ -67,8 +66,7 @@ namespace SolraBex.Startup
 
         public string PreviousVersionFolder
         {
-            // Logic: Returns previous version folder stored here
-            // Actor: SolraBexLauncher
+            // Returns previous version folder stored here
             get
             {
                 // Computed lazily and cached until the target version changes.
